@@ -1,0 +1,62 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Threading;
+using System.Threading;
+
+namespace BestGoogleReader
+{
+    /// <summary>
+    /// 保护主UI线程和子线程交互的助手类
+    /// </summary>
+    public static class UIHelper
+    {
+        /// <summary>
+        /// Runs the action on the UI thread and waits for it. A background caller blocks until the
+        /// UI thread has run it.
+        /// </summary>
+        public static void UIInvoke(Action action)
+        {
+            var dispatcher = Deployment.Current.Dispatcher;
+            if (dispatcher.CheckAccess())
+            {
+                action();
+            }
+            else
+            {
+                // Not on the UI thread, so wait for the method to complete execution on the UI thread
+                var resetEvent = new ManualResetEvent(false);
+                resetEvent.Reset();
+                // Request the UI thread to invoke the method 
+                dispatcher.BeginInvoke(() =>
+                {
+                    action();
+                    // When the method completes running on the UI thread notify the waiting thread
+                    resetEvent.Set();
+                });
+                // Wait until the method completes executing on the UI thread
+                resetEvent.WaitOne();
+            }
+        }
+
+        public static Color GetRandomColor()
+        {
+            // Seeded from the millisecond, so calls in the same millisecond return the same color.
+            // Each channel, alpha included, lies in 40 to 219.
+            Random ran = new Random(DateTime.Now.Millisecond);
+            int ar = ran.Next(40, 220);
+            int rd = ran.Next(40, 220);
+            int cg = ran.Next(40, 220);
+            int bl = ran.Next(40, 220);
+            return Color.FromArgb((byte)ar, (byte)rd, (byte)cg, (byte)bl);
+        }
+        public static long unix_timestamp(System.DateTime time)
+        {
+            // Seconds since 1970; the epoch is converted to local time, so the result depends on
+            // the time zone.
+            System.DateTime start = System.TimeZoneInfo.ConvertTime(new System.DateTime(1970, 1, 1), System.TimeZoneInfo.Local);
+            return (long)(time.ToUniversalTime() - start).TotalSeconds;
+        }
+    }
+}
