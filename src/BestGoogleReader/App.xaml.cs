@@ -305,7 +305,7 @@ namespace BestGoogleReader
             System.Threading.Thread.CurrentThread.CurrentUICulture = ci;
             // Sets the culture on AppResource too, so resource strings such as the menu texts
             // follow the chosen language.
-            Bridezo.Google.Base.AppResource.Culture = ci;
+            AppResource.Culture = ci;
 
         }
 

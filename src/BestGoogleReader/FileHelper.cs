@@ -187,7 +187,7 @@ namespace BestGoogleReader
             }
         }
         /// <summary>
-        /// CreateNew makes this return false, not overwrite, when default.html already exists.
+        /// Create replaces default.html, so each article shown overwrites the one before.
         /// tagname is used as given.
         /// </summary>
         public static bool WriteHtmlFromReaderItem(string htmlstr, string tagname)
@@ -196,7 +196,7 @@ namespace BestGoogleReader
             string filename = Path.Combine((string)settings["UserName"], tagname) + "\\default.html";
             try
             {
-                using (StreamWriter sw = new StreamWriter(new IsolatedStorageFileStream(filename, FileMode.CreateNew, FileAccess.Write, isFile)))
+                using (StreamWriter sw = new StreamWriter(new IsolatedStorageFileStream(filename, FileMode.Create, FileAccess.Write, isFile)))
                 {
                     sw.WriteLine(htmlstr);
                     sw.Close();

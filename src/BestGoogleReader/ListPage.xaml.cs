@@ -202,8 +202,10 @@ namespace BestGoogleReader
                         ri.Tags.Add(suburl + "[" + title);
                     }
                 }
-                //保存到隔离存储
-                FileHelper.SaveXmlToIsoStroage(ri, App.OfflineMode);
+                //保存到隔离存储; 离线模式下返回的图片由 DownloadPic 下载
+                List<PicUrl> pics = FileHelper.SaveXmlToIsoStroage(ri, App.OfflineMode);
+                if (pics != null)
+                    listpicurl.AddRange(pics);
                 UIHelper.UIInvoke(new Action(
                    () =>
                    {

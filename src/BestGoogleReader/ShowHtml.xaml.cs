@@ -2,9 +2,7 @@ using System.IO.IsolatedStorage;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Phone.Controls;
-using myFirstPhoneApplication;
 using Microsoft.Phone.Shell;
-using VTweetSL;
 using Bridezo.Google.Base;
 
 

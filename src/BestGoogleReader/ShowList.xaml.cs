@@ -2,7 +2,6 @@ using System;
 using System.Windows.Documents;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using BestGoogleReader.Resources;
 using Bridezo.Google.Reader;
 using System.Collections.Generic;
 using System.IO;

@@ -8,11 +8,9 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using System.Collections;
-using myFirstPhoneApplication;
 using Microsoft.Phone.Shell;
 using System.Threading;
 using System.Windows.Media;
-using VTweetSL;
 using Bridezo.Google.Base;
 using BestGoogleReader;
 

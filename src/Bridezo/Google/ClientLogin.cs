@@ -48,10 +48,14 @@ namespace Bridezo.Google
         {
             try
             {
-                using (WebResponse response = request.EndGetResponse(answered))
-                using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                WebResponse response = request.EndGetResponse(answered);
+                try
                 {
-                    return reader.ReadToEnd();
+                    return new StreamReader(response.GetResponseStream()).ReadToEnd();
+                }
+                finally
+                {
+                    response.Close();
                 }
             }
             catch (WebException e)

@@ -77,13 +77,18 @@ namespace Bridezo.Google
                 throw state.webException;
 
             MemoryStream result = new MemoryStream();
-            using (HttpWebResponse response = state.response)
-            using (Stream stream = response.GetResponseStream())
+            Stream stream = state.response.GetResponseStream();
+            try
             {
                 byte[] buffer = new byte[4096];
                 int read;
                 while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
                     result.Write(buffer, 0, read);
+            }
+            finally
+            {
+                stream.Close();
+                state.response.Close();
             }
             if (result.Length == 0)
                 throw new GoogleResponseNullException();
