@@ -91,6 +91,31 @@ namespace Bridezo.Tests
             Assert.Equal(new[] { "n3", "n2", "n1" }, System.Linq.Enumerable.Select(got.Task.Result.Items, i => i.Id));
         }
 
+        [Fact]
+        public void CWebHelperHandsEachPostItsOwnAnswerAndAFailedGetNull()
+        {
+            TaskCompletionSource<string> signedIn = new TaskCompletionSource<string>();
+            TaskCompletionSource<string> refused = new TaskCompletionSource<string>();
+            CWebHelper good = new CWebHelper(fixture.Server.BaseAddress + "/accounts/ClientLogin", response => { signedIn.SetResult(response); return null; });
+            CWebHelper bad = new CWebHelper(fixture.Server.BaseAddress + "/accounts/ClientLogin", response => { refused.SetResult(response); return null; });
+            good.SetPostMethod();
+            bad.SetPostMethod();
+            good.SendData = "Email=reader%40example.com&Passwd=secret4";
+            bad.SendData = "Email=reader%40example.com&Passwd=wrong-password";
+            good.DoHttpWebRequest();
+            bad.DoHttpWebRequest();
+            Assert.True(signedIn.Task.Wait(TimeSpan.FromSeconds(30)) && refused.Task.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Contains("\nAuth=", signedIn.Task.Result);
+            Assert.Equal("Error=BadAuthentication\n", refused.Task.Result);
+
+            TaskCompletionSource<SyndicationFeed> got = new TaskCompletionSource<SyndicationFeed>();
+            CWebHelper get = new CWebHelper(fixture.Server.BaseAddress + "/reader/atom/user/-/label/News", got.SetResult);
+            get.SetGoogleReaderAuth("unknown");
+            get.DoHttpWebRequest();
+            Assert.True(got.Task.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Null(got.Task.Result);
+        }
+
         private static void SpinWaitFor(Func<bool> condition)
         {
             Assert.True(System.Threading.SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(10)));

@@ -74,11 +74,11 @@ namespace WP7Client.DataParse
         /// <summary>
         /// 请求内容
         /// </summary>
-        private static string _strSendData = "";
+        private string _strSendData = "";
         /// <summary>
         /// 请求返回内容
         /// </summary>
-        private static string  _resData = "";
+        private string  _resData = "";
         /// <summary>
         /// 返回的数据实际地址
         /// </summary>
@@ -168,8 +168,7 @@ namespace WP7Client.DataParse
         /// </summary>
         public string SendData
         {
-            // The backing field is static, so every CWebHelper shares one body. A POST sends
-            // whatever was last set when its request stream opens.
+            // A POST sends whatever was last set when its request stream opens.
             get { return _strSendData; }
             set { _strSendData = value; }
 
@@ -187,7 +186,6 @@ namespace WP7Client.DataParse
 
         public string ResponseData
         {
-            // Also static: each completed POST overwrites it for all instances.
             get { return _resData; }
             set { _resData = value; }
         }
@@ -236,7 +234,20 @@ namespace WP7Client.DataParse
             httpWebRequest.Headers[HttpRequestHeader.ContentLength] = bytes.Length.ToString();
 
             //写入请求数据包
-            Stream write_stream = httpWebRequest.EndGetRequestStream(result);
+            Stream write_stream;
+            try
+            {
+                write_stream = httpWebRequest.EndGetRequestStream(result);
+            }
+            catch (WebException)
+            {
+                // No connection: the callback gets null.
+                if (postCallback != null)
+                {
+                    auth = postCallback.Invoke(null);
+                }
+                return;
+            }
             write_stream.Write(bytes, 0, bytes.Length);
             // The body has to be written and closed before the response is requested.
             write_stream.Close();
@@ -249,9 +260,25 @@ namespace WP7Client.DataParse
         private void PostResponseCallback(IAsyncResult result)
         {
             HttpWebRequest httpWebRequest = (HttpWebRequest)result.AsyncState;
-            // An error status throws WebException here, so nothing below runs, including
-            // postCallback.
-            WebResponse response = httpWebRequest.EndGetResponse(result);
+            WebResponse response;
+            try
+            {
+                response = httpWebRequest.EndGetResponse(result);
+            }
+            catch (WebException e)
+            {
+                // An error status still carries the server's answer (e.g. Error=BadAuthentication),
+                // which goes to postCallback like any other; a failed network has none: null.
+                response = e.Response;
+                if (response == null)
+                {
+                    if (postCallback != null)
+                    {
+                        auth = postCallback.Invoke(null);
+                    }
+                    return;
+                }
+            }
             var headers = response.Headers;
 
             using (Stream sm = response.GetResponseStream())
@@ -276,9 +303,21 @@ namespace WP7Client.DataParse
         private void GetResponseHandler(IAsyncResult asyncResult)
         {
             HttpWebRequest httpWebRequest = (HttpWebRequest)asyncResult.AsyncState;
-            // Error statuses throw here. Success codes other than 200 fall through without
-            // invoking the callback.
-            HttpWebResponse response = (HttpWebResponse)httpWebRequest.EndGetResponse(asyncResult);
+            // Success codes other than 200 fall through without invoking the callback.
+            HttpWebResponse response;
+            try
+            {
+                response = (HttpWebResponse)httpWebRequest.EndGetResponse(asyncResult);
+            }
+            catch (WebException)
+            {
+                // An error status or a failed network: the callback gets null.
+                if (getCallback != null)
+                {
+                    getCallback.Invoke(null);
+                }
+                return;
+            }
             /*
              *  Check response.StatusCode  
              *  (returns Enum HttpStatusCode. Check MSDN article for description : (http://msdn.microsoft.com/en-us/library/system.net.httpstatuscode(v=VS.95).aspx) 
@@ -317,6 +356,10 @@ namespace WP7Client.DataParse
                     // UI work.
                     getCallback.Invoke(feed);
                 }
+            }
+            else
+            {
+                response.Close();
             }
         }
     }
