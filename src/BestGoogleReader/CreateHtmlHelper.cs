@@ -56,7 +56,7 @@ namespace BestGoogleReader
         {
             StringBuilder html = new StringBuilder();
             html.Append("<html><head><meta http-equiv=content-type content=\"text/html; charset=utf-8\">");
-            html.Append("<meta name=\"viewport\" content=\"\" initial-scale= 1.0, maximum-scale=1, user-scalable=no\"/>");
+            html.Append("<meta name=\"viewport\" content=\" initial-scale= 1.0, maximum-scale=1, user-scalable=no\"/>");
             if (Nightmode == true) html.Append("<style type=\"text/css\">\nbody {color:rgb(120, 120, 120)}\nimg {width:100% }\n\r\n            </style>\r\n            </head>");
             else html.Append("<style type=\"text/css\">\nbody {color:" + fontcolorset + "}\nimg {width:100% }\n\r\n            </style>\r\n            </head>");
             System.Windows.Media.Color _BPcolor = (System.Windows.Media.Color)settings["Color"];
@@ -66,7 +66,7 @@ namespace BestGoogleReader
             html.Append("<body  bgcolor=\"rgb(20, 20, 20)\"");
             else
                 html.Append("<body  bgcolor=\"rgb(230, 228, 200)\"");
-            html.Append(" style=\"font-size:" + _fontsize + "px;WORD-BREAK: break-all\">");
+            html.Append(" style=\"font-size:" + fontsize + "px;WORD-BREAK: break-all\">");
             html.Append("<div  style=\"font-size:26;\">" + EncodeText(ri.Title) + "<br/>");
             html.Append("<font style=\"font-size:18;color:" + colorstr + "\">" + EncodeText(ri.Feed.Title) + " | ");
             html.Append(new DateConverter().Convert(ri.PublishDate, null, null, null) + "<br/></font></div>");

@@ -102,10 +102,10 @@ namespace BestGoogleReader
 
         /// <summary>
         /// Saves the item under its first tag only, so Tags must not be empty. Items whose summary
-        /// holds picture URLs get ".jpg.xml", which ReadIsoStroage uses when count is -1. Returns
-        /// false on any write or serialize error.
+        /// holds picture URLs, or whose pictures were saved locally (hasLocalPic), get ".jpg.xml",
+        /// which ReadIsoStroage uses when count is -1. Returns false on any write or serialize error.
         /// </summary>
-        public static bool WriteXmlToIsoStroage(ReaderItem readeritem)
+        public static bool WriteXmlToIsoStroage(ReaderItem readeritem, bool hasLocalPic = false)
         {
             XmlWriterSettings writerSettings = new XmlWriterSettings();
             writerSettings.Indent = true;
@@ -121,7 +121,7 @@ namespace BestGoogleReader
                 // The name starts with the publish time as a file time. For current dates that is
                 // 18 digits, so sorting the names as strings also sorts them by time.
                 string[] URLArr = GetPicUrl(readeritem.Summary);
-                if (URLArr != null && URLArr.Length > 0)
+                if (hasLocalPic || (URLArr != null && URLArr.Length > 0))
                 {
                     filename = readeritem.PublishDate.ToFileTime().ToString() + readeritem.Title + ".jpg.xml";
                 }
@@ -207,6 +207,10 @@ namespace BestGoogleReader
             {
                 return false;
             }
+            finally
+            {
+                isFile.Dispose();
+            }
         }
         /// <summary>
         /// Copies an image packaged with the app into the tag folder and re-encodes it as JPEG.
@@ -228,19 +232,26 @@ namespace BestGoogleReader
                     System.Windows.Resources.StreamResourceInfo sri = null;
                     Uri uri = new Uri("/BestGoogleReader;component/" + picUri, UriKind.RelativeOrAbsolute);
                     sri = System.Windows.Application.GetResourceStream(uri);
-                    // Get the image
-                    var bi = new BitmapImage();
-                    bi.SetSource(sri.Stream);
-                    var wb = new WriteableBitmap(bi);
-                    // Keeps the source's pixel size. 0 is the orientation argument and 100 the
-                    // JPEG quality.
-                    wb.SaveJpeg(output, wb.PixelWidth, wb.PixelHeight, 0, 100);
+                    using (sri.Stream)
+                    {
+                        // Get the image
+                        var bi = new BitmapImage();
+                        bi.SetSource(sri.Stream);
+                        var wb = new WriteableBitmap(bi);
+                        // Keeps the source's pixel size. 0 is the orientation argument and 100 the
+                        // JPEG quality.
+                        wb.SaveJpeg(output, wb.PixelWidth, wb.PixelHeight, 0, 100);
+                    }
                     return true;
                 }
             }
             catch (Exception)
             {
                 return false;
+            }
+            finally
+            {
+                isFile.Dispose();
             }
         }
 
@@ -299,19 +310,19 @@ namespace BestGoogleReader
 
         /// <summary>
         /// "&amp;" is escaped first, so the "&amp;" inside the tokens added later is not escaped
-        /// again. For example, "&lt;a&amp;b&gt;" becomes "&amp;lt;a&amp;amp;b&amp;gt;". A null str
-        /// gives an empty string.
+        /// again, and restored last, so a restored "&" does not start another entity. For example,
+        /// "&lt;a&amp;b&gt;" becomes "&amp;lt;a&amp;amp;b&amp;gt;". A null str gives an empty string.
         /// </summary>
         public static string strclear(string str, bool IsRestore)
         {
             StringBuilder sb = new StringBuilder(str);
             if (IsRestore)
             {
-                sb = sb.Replace("&amp;", "&");
                 sb = sb.Replace("&lt;", "<");
                 sb = sb.Replace("&gt;", ">");
                 sb = sb.Replace("&apos;", "'");
                 sb = sb.Replace("&quot;", "\"");
+                sb = sb.Replace("&amp;", "&");
             }
             else
             {
@@ -521,7 +532,7 @@ namespace BestGoogleReader
         /// </summary>
         public static string[] GetPicUrl(string htmlContent)
         {
-            Regex regImgTags = new Regex(@"http://[^\s<>]*.(jpg|png|bmp)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+            Regex regImgTags = new Regex(@"http://[^\s<>]*\.(jpg|png|bmp)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
             MatchCollection matchesImgs = regImgTags.Matches(htmlContent);
 
             int i = 0;
@@ -541,7 +552,7 @@ namespace BestGoogleReader
 
         public static string GetHtmlSummaryWithLocalPic(string htmlContent, string PicDirectoryName)
         {
-            Regex regImgTags = new Regex("<img[^>]+/", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+            Regex regImgTags = new Regex(@"<img[^>]+/(?!\s*>)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
             return regImgTags.Replace(htmlContent, "<img src=\"" + PicDirectoryName + "\\");
         }
 
@@ -556,9 +567,9 @@ namespace BestGoogleReader
             MatchCollection matchesImgs = regImgTags.Matches(htmlContent);
             htmlContent = regImgTags.Replace(htmlContent, new MatchEvaluator(CapImgText));
 
-            Regex regex = new Regex(@"http://[^\s<>]*.(jpg|png|bmp|gif)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+            Regex regex = new Regex(@"http://[^\s<>]*\.(jpg|png|bmp|gif)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
 
-            Regex regLocalPicTags = new Regex(@"</[^>|p|br|/].*?>|<[^>|p|br|/].*?>", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+            Regex regLocalPicTags = new Regex(@"</(?!p\b|br\b).*?>|<(?!p\b|br\b|/).*?>", RegexOptions.IgnoreCase | RegexOptions.Multiline);
             htmlContent = regLocalPicTags.Replace(htmlContent, "");
 
             htmlContent = regex.Replace(htmlContent, new MatchEvaluator(CapText));
@@ -574,13 +585,13 @@ namespace BestGoogleReader
         private static string CapImgText(Match m)
         {
             String cap = m.ToString();
-            Regex regex = new Regex(@"http://[^\s<>]*.(jpg|png|bmp|gif)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+            Regex regex = new Regex(@"http://[^\s<>]*\.(jpg|png|bmp|gif)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
             return regex.Match(cap).Value + " ";
         }
 
         public static StringBuilder ClearHtml(StringBuilder html)
         {
-            Regex regFont = new Regex(@"font-size:[\s\S]+px", RegexOptions.IgnoreCase);
+            Regex regFont = new Regex(@"font-size:[\s\S]+?px", RegexOptions.IgnoreCase);
             String SrcContent = regFont.Replace(html.ToString(), "");
             StringBuilder sb = new StringBuilder(SrcContent);
             return sb;
@@ -620,11 +631,11 @@ namespace BestGoogleReader
                 // The URLs must be collected before the summary is rewritten, because the rewrite
                 // removes them from the img tags.
                 string[] URLArr = GetPicUrl(readerItem.Summary);
-                // Tags[0] is not escaped here, while WriteXmlToIsoStroage escapes it. The two
-                // folders are the same only for tags without / : | ?.
-                WriteDirectory(readerItem.Tags[0], readerItem.Title);
+                // Tags[0] is escaped as WriteXmlToIsoStroage escapes it, so the pictures' folder
+                // sits beside the article's XML.
+                WriteDirectory(HttpFilenameReplace(readerItem.Tags[0], false), readerItem.Title);
                 readerItem.Summary = GetHtmlSummaryWithLocalPic(readerItem.Summary, readerItem.Title);
-                if (WriteXmlToIsoStroage(readerItem))
+                if (WriteXmlToIsoStroage(readerItem, URLArr.Length > 0))
                 {
                     if (URLArr.Length > 0)
                     {
@@ -634,7 +645,7 @@ namespace BestGoogleReader
                             filename = filename.Split(new char[] { '?' })[0];
                             if (filename.IndexOf('.') > -1)
                             {
-                                string picLocalpath = Path.Combine(settings["UserName"].ToString(), Path.Combine(readerItem.Tags[0], readerItem.Title)) + "\\" + filename;
+                                string picLocalpath = Path.Combine(settings["UserName"].ToString(), Path.Combine(HttpFilenameReplace(readerItem.Tags[0], false), readerItem.Title)) + "\\" + filename;
                                 PicUrl picurl = new PicUrl();
                                 picurl.picurl = url;
                                 picurl.picLocalpath = picLocalpath;
