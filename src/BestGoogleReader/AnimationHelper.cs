@@ -22,7 +22,7 @@ namespace BestGoogleReader
             da.AutoReverse = false;
             var projection2 = new PlaneProjection();
             target.Projection = projection2;
-            projection2.CenterOfRotationX = 0;
+            projection2.CenterOfRotationY = 0;
             Storyboard.SetTargetProperty(da, new PropertyPath("RotationX"));
             Storyboard.SetTarget(da, projection2);
             var sb = new Storyboard();
@@ -53,7 +53,7 @@ namespace BestGoogleReader
             da.AutoReverse = false;
             var projection2 = new PlaneProjection();
             target.Projection = projection2;
-            projection2.CenterOfRotationX = 0;
+            projection2.CenterOfRotationY = 0;
             Storyboard.SetTargetProperty(da, new PropertyPath("RotationX"));
             Storyboard.SetTarget(da, projection2);
             var sb = new Storyboard();
@@ -83,7 +83,7 @@ namespace BestGoogleReader
             da.AutoReverse = false;
             var projection2 = new PlaneProjection();
             target.Projection = projection2;
-            projection2.CenterOfRotationX = 0;
+            projection2.CenterOfRotationY = 0;
             Storyboard.SetTargetProperty(da, new PropertyPath("RotationX"));
             Storyboard.SetTarget(da, projection2);
             var sb = new Storyboard();

@@ -202,7 +202,7 @@ namespace BestGoogleReader
 
             iconbtnColorReverse = new ApplicationBarIconButton();
             iconbtnColorReverse.IconUri = new Uri("/icons/appbar.basecircle.rest.png", UriKind.Relative);
-            iconbtnColorReverse.Text = AppResource.NightMode;
+            iconbtnColorReverse.Text = CreateHtmlHelper.Nightmode ? AppResource.DayMode : AppResource.NightMode;
             iconbtnColorReverse.Click += new EventHandler(iconbtnColorReverse_Click);
             ApplicationBar.Buttons.Add(iconbtnColorReverse);
         }

@@ -32,10 +32,13 @@ namespace BestGoogleReader
         Queue<PicUrl> m_queue = new Queue<PicUrl>();
         private ReaderService readerService;
         /// <summary>
-        /// Static, so the last stamp read survives across page instances; when the settings hold no
-        /// stamp for this list, the previous list's value is kept.
+        /// This list's stamp, read in InitListPage; 0 when the settings hold no stamp for it.
         /// </summary>
-        private static long unixstamp;
+        private long unixstamp;
+        /// <summary>
+        /// Set once the auto-update refresh has been queued, so it runs once per page.
+        /// </summary>
+        private bool autoUpdated;
         private List<PicUrl> picsremove;
 
         private string title;
@@ -174,10 +177,10 @@ namespace BestGoogleReader
             UIHelper.UIInvoke(new Action(
                () =>
                {
-                   // Before new items go on top, the old marker row loses its special style by
-                   // being taken out and reinserted, which makes the selector pick the template
-                   // again.
-                   if (ris.Count > 0 && unixstamp > 1)
+                   // Before new items go on top, the old marker row (if the cache gave one) loses
+                   // its special style by being taken out and reinserted, which makes the selector
+                   // pick the template again.
+                   if (ris.Count > 0 && unixstamp > 1 && lb.Items.Count > 0)
                    {
                        //把缓存的原本FirstOne索引的元素恢复为普通样式
                        ReaderItem ri_first = lb.Items[0] as ReaderItem;
@@ -233,10 +236,11 @@ namespace BestGoogleReader
            () =>
            {
                //自动刷新开启，刷新
-               if (App.AutoUpdate)
+               if (App.AutoUpdate && !autoUpdated)
                {
-                   // SyncAll_Click calls DoShowList, which queues DoWork again, so with AutoUpdate
-                   // on each pass starts another.
+                   // SyncAll_Click calls DoShowList, which queues DoWork again; only the first pass
+                   // starts another, or each pass would start the next.
+                   autoUpdated = true;
                    SyncAll_Click(null, null);
                }
                UpdateItemsStatus();
@@ -459,7 +463,7 @@ namespace BestGoogleReader
 
         private void UIAccessForSync(string tagname, IEnumerable<ReaderItem> ris)
         {
-            ListBox lb = null;
+            ListBox lb = this.lb;
             foreach (ReaderItem ri in ris)
             {
                 UIHelper.UIInvoke(new Action(

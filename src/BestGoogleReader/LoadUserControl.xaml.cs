@@ -26,6 +26,8 @@ namespace BestGoogleReader
                 ContentPanel.Children.Add(uc);
                 CreateListPageApplicationBar();
             }
+            // Built once per page instance: Loaded fires again when the user comes back here.
+            Loaded -= PhoneApplicationPage_Loaded;
         }
 
         private void CreateListPageApplicationBar()

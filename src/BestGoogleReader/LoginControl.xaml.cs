@@ -43,7 +43,7 @@ namespace BestGoogleReader
 
         private void GetLoginAuth_Callback(string responseData)
         {
-            if( responseData.Substring(0,13) == "ErrorMessage:")
+            if( responseData.StartsWith("ErrorMessage:"))
             {
                 Dispatcher.BeginInvoke(() =>
                 {
@@ -60,7 +60,12 @@ namespace BestGoogleReader
                 _auth = new Regex("Auth=(?<auth>\\S+)").Match(responseData).Result("${auth}");
                 SID = new Regex("SID=(?<sid>\\S+)").Match(responseData).Result("${sid}");
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                // No Auth or SID in the answer: a failed sign-in, not a token to save.
+                GetLoginAuth_Callback("ErrorMessage:" + AppResource.LoginFailed);
+                return;
+            }
 
             Dispatcher.BeginInvoke(() =>
             {

@@ -25,6 +25,14 @@ namespace BestGoogleReader
 		// 建構函式
 		public MainPage()
         {
+			InitializeComponent();
+            this.Loaded += new RoutedEventHandler(MainPage_Loaded);
+		}
+
+		// Content, LayoutRoot and NavigationService are there only once the page is built and
+		// navigated to, so the content is chosen here, once per page instance.
+		private void MainPage_Loaded(object sender, RoutedEventArgs e)
+		{
             if (settings.Count >= 3 && settings.Contains("Auth") && settings["Auth"] != null)
             {
                 // navigate back
@@ -45,12 +53,7 @@ namespace BestGoogleReader
                 loginContent = new LoginControl();
                 LayoutRoot.Children.Add(loginContent);
             }
-			InitializeComponent();
-            this.Loaded += new RoutedEventHandler(MainPage_Loaded);
-		}
-
-		private void MainPage_Loaded(object sender, RoutedEventArgs e)
-		{
+            this.Loaded -= new RoutedEventHandler(MainPage_Loaded);
 		}
         
 	}

@@ -342,6 +342,8 @@ namespace BestGoogleReader
         private void UIAccessForSync(string tagname, IEnumerable<ReaderItem> ris)
         {
             System.Windows.Controls.ListBox lb = null;
+            // The hosted ListPage's list box, looked up on the UI thread that owns it.
+            UIHelper.UIInvoke(() => lb = VTHelper.GetChildObject<System.Windows.Controls.ListBox>(ContentPanel, "lb"));
             foreach (ReaderItem ri in ris)
             {
                 Action insert_listbox = () =>
@@ -393,15 +395,19 @@ namespace BestGoogleReader
                     ReaderItem ri = lb.SelectedItem as ReaderItem;
                     if (ri != null)
                     {
-                        // A new browser control is added on every tap; the page shows the HTML
-                        // file written by ShowHtml.
+                        // A new browser control replaces the previous tap's on every tap; the page
+                        // shows the HTML file written by ShowHtml.
+                        if (web1 != null)
+                        {
+                            ContentPanel.Children.Remove(web1);
+                        }
                         web1 = new WebBrowser();
                         web1.CacheMode = new BitmapCache();
                         Microsoft.Phone.Controls.GestureListener myGestureListener = GestureService.GetGestureListener(web1);
                         myGestureListener.Flick += new EventHandler<FlickGestureEventArgs>(OnFlick);
                         // Base points the browser at the user's folder for the item's first tag,
                         // so "default.html" resolves there; the item needs at least one tag.
-                        web1.Base = System.IO.Path.Combine((string)settings["UserName"], ri.Tags[0]);
+                        web1.Base = System.IO.Path.Combine((string)settings["UserName"], FileHelper.HttpFilenameReplace(ri.Tags[0], false));
                         ContentPanel.Children.Add(web1);
                         readeritemhtml = ri;
                         ShowHtml(ri);
@@ -423,7 +429,7 @@ namespace BestGoogleReader
                 CreateHtmlHelper.bgcolorset = bgcolorset;
                 CreateHtmlHelper.fontcolorset = fontcolorset;
                 string htm = CreateHtmlHelper.CheckStr(CreateHtmlHelper.CreateHtmlStr(ri));
-                FileHelper.WriteHtmlFromReaderItem(htm, ri.Tags[0]);
+                FileHelper.WriteHtmlFromReaderItem(htm, FileHelper.HttpFilenameReplace(ri.Tags[0], false));
                 web1.Navigate(new Uri("default.html", UriKind.Relative));
             }
         }

@@ -239,6 +239,8 @@ namespace BestGoogleReader
         private void UIAccessForSync(string tagname, IEnumerable<Bridezo.Google.Reader.ReaderItem> ris)
         {
             ListBox lb = null;
+            // The page's list box, looked up on the UI thread that owns it.
+            UIHelper.UIInvoke(() => lb = VTHelper.GetChildObject<ListBox>(LayoutRoot, ""));
             foreach (Bridezo.Google.Reader.ReaderItem ri in ris)
             {
                 UIHelper.UIInvoke(() =>

@@ -40,11 +40,14 @@ namespace BestGoogleReader
             }
         }
 
+        /// <summary>
+        /// One generator for every call, so colors asked for in quick succession still differ.
+        /// </summary>
+        private static Random ran = new Random();
+
         public static Color GetRandomColor()
         {
-            // Seeded from the millisecond, so calls in the same millisecond return the same color.
             // Each channel, alpha included, lies in 40 to 219.
-            Random ran = new Random(DateTime.Now.Millisecond);
             int ar = ran.Next(40, 220);
             int rd = ran.Next(40, 220);
             int cg = ran.Next(40, 220);

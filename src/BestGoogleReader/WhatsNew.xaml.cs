@@ -119,6 +119,10 @@ namespace BestGoogleReader
 			}
 			catch (WebException)
 			{
+				UIHelper.UIInvoke(delegate
+				{
+					MessageBox.Show(AppResource.NetworkError);
+				});
 			}
 		}
 		private void CreateTagList(string[] tags)
