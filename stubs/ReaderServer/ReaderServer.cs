@@ -1,6 +1,6 @@
 // Stand-in of the Reader service and its ClientLogin, on 127.0.0.1, for the tests, the example
-// and tries on this machine. Every answer is computed from one XML data file and the request
-// (see the project's PLAN): accounts with their subscriptions and labels, feeds with their entries,
+// and tries on this machine. Every answer is computed from one XML data file and the request:
+// accounts with their subscriptions and labels, feeds with their entries,
 // and the files under files/ beside the data file.
 using System;
 using System.Collections.Generic;

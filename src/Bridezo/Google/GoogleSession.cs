@@ -65,13 +65,13 @@ namespace Bridezo.Google
         private MemoryStream GetResponseStream(string url, params GoogleParameter[] parameters)
         {
             string query = string.Join("&", parameters.Select(p => p.Name + "=" + Uri.EscapeDataString(p.Value)).ToArray());
-            requestate state = new requestate();
+            RequestState state = new RequestState();
             state.request = (HttpWebRequest)WebRequest.Create(query.Length == 0 ? url : url + "?" + query);
             state.request.Headers[HttpRequestHeader.Authorization] = "GoogleLogin auth=" + auth;
-            using (state.resetevent = new ManualResetEvent(false))
+            using (state.resetEvent = new ManualResetEvent(false))
             {
                 state.request.BeginGetResponse(ResponseCallback, state);
-                state.resetevent.WaitOne();
+                state.resetEvent.WaitOne();
             }
             if (state.webException != null)
                 throw state.webException;
@@ -98,7 +98,7 @@ namespace Bridezo.Google
 
         private static void ResponseCallback(IAsyncResult result)
         {
-            requestate state = (requestate)result.AsyncState;
+            RequestState state = (RequestState)result.AsyncState;
             try
             {
                 state.response = (HttpWebResponse)state.request.EndGetResponse(result);
@@ -109,7 +109,7 @@ namespace Bridezo.Google
             }
             finally
             {
-                state.resetevent.Set();
+                state.resetEvent.Set();
             }
         }
 

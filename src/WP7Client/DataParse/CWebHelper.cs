@@ -143,7 +143,7 @@ namespace WP7Client.DataParse
            strAuth += auth;
         }
 
-        public bool ParesOK
+        public bool ParseOK
         {
             get
             {
@@ -279,7 +279,6 @@ namespace WP7Client.DataParse
                     return;
                 }
             }
-            var headers = response.Headers;
 
             using (Stream sm = response.GetResponseStream())
             {

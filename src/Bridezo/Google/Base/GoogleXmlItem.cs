@@ -7,7 +7,7 @@ using System.Xml.Linq;
 namespace Bridezo.Google.Base
 {
     /// <summary>
-    /// Base class for <see cref="GoogleFile"/> and <see cref="Subscription"/>.
+    /// Base class for <see cref="Reader.Subscription"/>.
     /// </summary>
     public abstract class GoogleXmlItem : SyndicationItem
     {

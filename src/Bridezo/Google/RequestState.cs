@@ -6,11 +6,11 @@ namespace Bridezo.Google
     /// <summary>
     /// Fields only: a request, its response, a wait handle and a captured WebException.
     /// </summary>
-    public class requestate
+    public class RequestState
     {
         public HttpWebRequest request;
         public HttpWebResponse response;
-        public ManualResetEvent resetevent;
+        public ManualResetEvent resetEvent;
         public WebException webException; 
     }
 }
