@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO.IsolatedStorage;
 using System.Net;
 using System.Threading;
@@ -17,7 +16,7 @@ using Bridezo.Google.Reader;
 using GestureEventArgs = System.Windows.Input.GestureEventArgs;
 namespace BestGoogleReader
 {
-	public class WhatsNew : UserControl
+	public partial class WhatsNew : UserControl
 	{
 		private List<ReaderItem> readeritems;
 		private List<string> directories;
@@ -27,11 +26,6 @@ namespace BestGoogleReader
 		private WrapPanel wrapPanelTemp;
 		private int wrapPanelIndex;
 		private List<WrapPanel> wrapPanelLists = new List<WrapPanel>(1);
-		internal Grid LayoutRoot;
-		internal Canvas wrapgrid;
-		internal TextBlock txtPageIndex;
-		internal PerformanceProgressBar performanceProgressBar1;
-		private bool _contentLoaded;
 		private ItemFlyInAndOutAnimations _flyOutAnimation = new ItemFlyInAndOutAnimations();
 		private IsolatedStorageSettings settings = IsolatedStorageSettings.ApplicationSettings;
 		public WhatsNew()
@@ -59,9 +53,9 @@ namespace BestGoogleReader
 			{
 				// Directory names are joined into one string, so that the Contains checks below
 				// can test for a name anywhere in the list.
-				foreach (string current in this.directories)
+				foreach (string directory in this.directories)
 				{
-					text += current;
+					text += directory;
 				}
 				if (!text.Contains(AppResource.GoogleRecommendation))
 				{
@@ -69,22 +63,17 @@ namespace BestGoogleReader
 				}
 			}
 			this.directories = FileHelper.GetDirectories((string)this.settings["UserName"]);
-			bool flag = this.settings.Contains("OldGoogleRecommendation");
 			// text is still empty on the first-run path, so the old recommendation entry is
 			// removed only when directories already existed.
-			if (flag && text.Contains((string)this.settings["OldGoogleRecommendation"]))
+			if (this.settings.Contains("OldGoogleRecommendation") && text.Contains((string)this.settings["OldGoogleRecommendation"]))
 			{
 				string item = "";
-				using (List<string>.Enumerator enumerator = this.directories.GetEnumerator())
+				foreach (string directory in this.directories)
 				{
-					while (enumerator.MoveNext())
+					if (directory.Contains((string)this.settings["OldGoogleRecommendation"]))
 					{
-						string current2 = enumerator.Current;
-						if (current2.Contains((string)this.settings["OldGoogleRecommendation"]))
-						{
-							item = current2;
-							break;
-						}
+						item = directory;
+						break;
 					}
 				}
 				// Only the first entry containing the old recommendation name is removed, and only
@@ -101,18 +90,13 @@ namespace BestGoogleReader
 				List<string> list = this.readerService.GetTags();
 				// An account with no tags falls back to its subscriptions, stored as "url[title".
 				// GetAndSaveReaderItems and CreateTagItem split on '[' to read them.
-				bool flag = list.Count == 0;
-				if (flag)
+				if (list.Count == 0)
 				{
 					List<Subscription> subscriptions = this.readerService.GetSubscriptions();
 					list = new List<string>(subscriptions.Count);
-					using (List<Subscription>.Enumerator enumerator = subscriptions.GetEnumerator())
+					foreach (Subscription subscription in subscriptions)
 					{
-						while (enumerator.MoveNext())
-						{
-							Subscription current = enumerator.Current;
-							list.Add(current.Url + "[" + current.Title);
-						}
+						list.Add(subscription.Url + "[" + subscription.Title);
 					}
 				}
 				FileHelper.WriteDirectories(list);
@@ -129,26 +113,21 @@ namespace BestGoogleReader
 		{
 			this.readerService = new ReaderService((string)this.settings["UserName"]);
 			this.imagelists = new List<Image>(1);
-			bool flag = tags == null;
-			if (!flag)
+			if (tags != null)
 			{
-				Action ssWrapPanelItem = null;
 				foreach (string item in tags)
 				{
 					string tag = item;
-					bool flag2 = this.settings.Contains(tag + "unixstamp");
-					if (flag2)
+					if (this.settings.Contains(tag + "unixstamp"))
 					{
 						// unixstamp ends up holding the stamp of the last tag in the list that has
 						// one.
 						this.unixstamp = (long)this.settings[tag + "unixstamp"];
 					}
-					ssWrapPanelItem = delegate
+					UIHelper.UIInvoke(delegate
 					{
-						Image item2 = this.CreateTagItem(tag, 210);
-						this.imagelists.Add(item2);
-					};
-					UIHelper.UIInvoke(ssWrapPanelItem);
+						this.imagelists.Add(this.CreateTagItem(tag, 210));
+					});
 				}
 				UIHelper.UIInvoke(delegate
 				{
@@ -156,32 +135,25 @@ namespace BestGoogleReader
 					this.wrapgrid.Children.Add(this.wrapPanelLists[this.wrapPanelIndex]);
 					this.txtPageIndex.Text = string.Format(AppResource.Page, (this.wrapPanelIndex + 1).ToString(), this.wrapPanelLists.Count);
 				});
-				Action ssChangePic = null;
 				// Pictures come from items already stored, so tiles show something before the
 				// background fetches finish.
-				using (List<Image>.Enumerator enumerator2 = this.imagelists.GetEnumerator())
+				foreach (Image image in this.imagelists)
 				{
-					while (enumerator2.MoveNext())
+					UIHelper.UIInvoke(delegate
 					{
-						Image image = enumerator2.Current;
-						ssChangePic = delegate
-						{
-							this.ChangePic(image);
-						};
-						UIHelper.UIInvoke(ssChangePic);
-					}
+						this.ChangePic(image);
+					});
 				}
-				foreach (string current2 in tags)
+				foreach (string item in tags)
 				{
-					ssChangePic = delegate
+					UIHelper.UIInvoke(delegate
 					{
 						this.performanceProgressBar1.IsIndeterminate = true;
-					};
-					UIHelper.UIInvoke(ssChangePic);
+					});
 					// Each tag is fetched on its own thread. All threads share readerService and
 					// the readeritems field.
 					Thread thread = new Thread(new ParameterizedThreadStart(this.GetAndSaveReaderItems));
-					thread.Start(current2);
+					thread.Start(item);
 					// The 100 ms pause staggers thread starts, so one thread per tag does not all
 					// hit the service at once.
 					Thread.Sleep(100);
@@ -190,35 +162,30 @@ namespace BestGoogleReader
 		}
 		private void ChangePic(Image image)
 		{
-			string[] picUrl = null;
-			string source = null;
 			// Stored items for a tile live under \UserName\tag\, and the tag is the full directory
 			// name, including any "url[" prefix.
 			string directory = "\\" + (string)this.settings["UserName"] + "\\" + image.Tag.ToString() + "\\";
 			// Passing -1 reads every stored item. Only the first one is used, and it supplies the
 			// tile picture.
 			this.readeritems = (List<ReaderItem>)FileHelper.ReadIsoStroage(directory, -1);
-			bool flag = this.readeritems != null && this.readeritems.Count > 0;
-			if (flag)
+			if (this.readeritems != null && this.readeritems.Count > 0)
 			{
 				// The picture is the first image URL found in that item's summary. If the summary
 				// has none, the tile keeps its previous picture or stays blank.
-				picUrl = FileHelper.GetPicUrl(this.readeritems[0].Summary);
-				bool flag2 = picUrl != null && picUrl.Length > 0;
-				if (flag2)
+				string[] picUrl = FileHelper.GetPicUrl(this.readeritems[0].Summary);
+				if (picUrl != null && picUrl.Length > 0)
 				{
-					source = picUrl[0];
-					image.Source = new BitmapImage(new Uri(source));
+					image.Source = new BitmapImage(new Uri(picUrl[0]));
 				}
 			}
 		}
-		private Image CreateTagItem(string tag, int Width)
+		private Image CreateTagItem(string tag, int width)
 		{
 			Grid grid = new Grid();
 			grid.CacheMode = new BitmapCache();
 			grid.HorizontalAlignment = HorizontalAlignment.Left;
 			grid.VerticalAlignment = VerticalAlignment.Top;
-			grid.Width = (double)Width;
+			grid.Width = width;
 			// A 210-wide tile is about 190.9 high (210 / 1.1).
 			grid.Height = grid.Width / 1.1;
 			grid.Margin = new Thickness(0.0, 20.0, 20.0, 0.0);
@@ -245,18 +212,10 @@ namespace BestGoogleReader
 			image.Stretch = Stretch.UniformToFill;
 			TextBlock textBlock = new TextBlock();
 			textBlock.Text = tag;
-			bool flag = tag.Split(new char[]
+			if (tag.Split('[').Length > 1)
 			{
-				'['
-			}).Length > 1;
-			if (flag)
-			{
-				string[] array = tag.Split(new char[]
-				{
-					'['
-				});
-				bool flag2 = array != null;
-				if (flag2)
+				string[] array = tag.Split('[');
+				if (array != null)
 				{
 					// For a subscription, the Tag holds the feed URL and the Text holds the title.
 					// For a folder, the Tag stays null and the Text is the whole entry. result_Tap
@@ -277,8 +236,7 @@ namespace BestGoogleReader
 			MetroInMotion.SetTilt(grid, 4.0);
 			// Tiles are packed six to a page. A new WrapPanel is started when the current one is
 			// full, so the page count is ceil(tags / 6). For example, 13 tags give 3 pages.
-			bool flag3 = this.wrapPanelTemp == null || this.wrapPanelTemp.Children.Count >= 6;
-			if (flag3)
+			if (this.wrapPanelTemp == null || this.wrapPanelTemp.Children.Count >= 6)
 			{
 				this.wrapPanelTemp = new WrapPanel();
 				this.wrapPanelTemp.CacheMode = new BitmapCache();
@@ -294,47 +252,39 @@ namespace BestGoogleReader
 			// The first TextBlock in the tile is the title block, because the tile grids hold only
 			// one TextBlock.
 			TextBlock textBlock = VTHelper.GetChildObject<TextBlock>(grid, "");
-			bool flag = textBlock != null;
-			if (flag)
+			if (textBlock != null)
 			{
-				ItemFlyInAndOutAnimations flyOutAnimation = this._flyOutAnimation;
-				TextBlock tb = textBlock;
-				flyOutAnimation.ItemFlyOut(tb, delegate
+				this._flyOutAnimation.ItemFlyOut(textBlock, delegate
 				{
-					PhoneApplicationService.Current.State["title"] = tb.Text;
-					PhoneApplicationService.Current.State["tag"] = tb.Tag;
+					PhoneApplicationService.Current.State["title"] = textBlock.Text;
+					PhoneApplicationService.Current.State["tag"] = textBlock.Tag;
 					(Application.Current.RootVisual as PhoneApplicationFrame).Navigate(new Uri("/ShowList.xaml", UriKind.Relative));
 				});
 			}
 		}
 		private void OnFlick(object sender, FlickGestureEventArgs e)
 		{
-			bool flag = e.Direction.ToString().Contains("Vertical");
-			if (flag)
+			if (e.Direction.ToString().Contains("Vertical"))
 			{
 				// An upward flick (negative velocity) goes back one page, and a downward flick
 				// goes forward. At either end, the same page is removed and added again, with the
 				// animation still running.
-				bool flag2 = e.VerticalVelocity < -400.0;
-				if (flag2)
+				if (e.VerticalVelocity < -400.0)
 				{
 					// wrapgrid holds one page at a time. The shown page is removed before the next
 					// is added.
 					this.wrapgrid.Children.RemoveAt(0);
-					bool flag3 = this.wrapPanelIndex > 0;
-					if (flag3)
+					if (this.wrapPanelIndex > 0)
 					{
 						this.wrapPanelIndex--;
 					}
 					this.wrapgrid.Children.Add(this.wrapPanelLists[this.wrapPanelIndex]);
 					AnimationHelper.TurnsUpHalf(this.wrapgrid);
 				}
-				bool flag4 = e.VerticalVelocity > 400.0;
-				if (flag4)
+				if (e.VerticalVelocity > 400.0)
 				{
 					this.wrapgrid.Children.RemoveAt(0);
-					bool flag5 = this.wrapPanelIndex < this.wrapPanelLists.Count - 1;
-					if (flag5)
+					if (this.wrapPanelIndex < this.wrapPanelLists.Count - 1)
 					{
 						this.wrapPanelIndex++;
 					}
@@ -347,100 +297,59 @@ namespace BestGoogleReader
 		private void GetAndSaveReaderItems(object tag)
 		{
 			string url = null;
-			bool flag = tag.ToString().Split(new char[]
+			if (tag.ToString().Split('[').Length > 1)
 			{
-				'['
-			}).Length > 1;
-			if (flag)
-			{
-				url = tag.ToString().Split(new char[]
-				{
-					'['
-				})[0];
+				url = tag.ToString().Split('[')[0];
 			}
-			tag = (tag.ToString().Split(new char[]
-			{
-				'['
-			}).Length <= 1) ? tag.ToString().Split(new char[]
-			{
-				'['
-			})[0] : tag.ToString().Split(new char[]
-			{
-				'['
-			})[1];
+			tag = (tag.ToString().Split('[').Length <= 1) ? tag.ToString().Split('[')[0] : tag.ToString().Split('[')[1];
 			try
 			{
 				IEnumerable<ReaderItem> enumerable = null;
 				// The stored stamp is sent as "ot", so only items newer than the last successful
 				// fetch of this tag are requested. Without a stamp, a full fetch is made. The
 				// stamp key uses the title part, while CreateTagList reads it with the full entry.
-				bool flag2 = this.readeritems != null && this.settings.Contains(tag + "unixstamp");
-				if (flag2)
+				if (this.readeritems != null && this.settings.Contains(tag + "unixstamp"))
 				{
-					bool flag3 = tag.ToString().Contains(AppResource.GoogleRecommendation);
-					if (flag3)
+					if (tag.ToString().Contains(AppResource.GoogleRecommendation))
 					{
-						enumerable = this.readerService.GetPopTopicItems(App.GoogleRecommendationLang, new GoogleParameter[]
-						{
-							new GoogleParameter("ot", this.settings[tag.ToString() + "unixstamp"].ToString()),
-							new GoogleParameter("r", "o")
-						});
+						enumerable = this.readerService.GetPopTopicItems(App.GoogleRecommendationLang, new GoogleParameter("ot", this.settings[tag.ToString() + "unixstamp"].ToString()), new GoogleParameter("r", "o"));
+					}
+					else if (url != null)
+					{
+						enumerable = this.readerService.GetFeedContent(url, new GoogleParameter("ot", this.settings[tag.ToString() + "unixstamp"].ToString()), new GoogleParameter("r", "o"));
 					}
 					else
 					{
-						bool flag4 = url != null;
-						if (flag4)
-						{
-							enumerable = this.readerService.GetFeedContent(url, new GoogleParameter[]
-							{
-								new GoogleParameter("ot", this.settings[tag.ToString() + "unixstamp"].ToString()),
-								new GoogleParameter("r", "o")
-							});
-						}
-						else
-						{
-							enumerable = this.readerService.GetTagItems((string)tag, new GoogleParameter[]
-							{
-								new GoogleParameter("ot", this.settings[tag.ToString() + "unixstamp"].ToString()),
-								new GoogleParameter("r", "o")
-							});
-						}
+						enumerable = this.readerService.GetTagItems((string)tag, new GoogleParameter("ot", this.settings[tag.ToString() + "unixstamp"].ToString()), new GoogleParameter("r", "o"));
 					}
 				}
 				else
 				{
-					bool flag5 = tag.ToString().Contains(AppResource.GoogleRecommendation);
-					if (flag5)
+					if (tag.ToString().Contains(AppResource.GoogleRecommendation))
 					{
 						enumerable = this.readerService.GetPopTopicItems(App.GoogleRecommendationLang, 20);
 					}
+					else if (url != null)
+					{
+						enumerable = this.readerService.GetFeedContent(url);
+					}
 					else
 					{
-						bool flag6 = url != null;
-						if (flag6)
-						{
-							enumerable = this.readerService.GetFeedContent(url, new GoogleParameter[0]);
-						}
-						else
-						{
-							enumerable = this.readerService.GetTagItems(tag.ToString(), new GoogleParameter[0]);
-						}
+						enumerable = this.readerService.GetTagItems(tag.ToString());
 					}
 				}
 				List<ReaderItem> list = new List<ReaderItem>(enumerable);
 				// Items are sorted oldest first by PublishDate before saving, so they are written
 				// in publish order.
-				list.Sort((ReaderItem p1, ReaderItem p2) => Comparer<DateTimeOffset>.Default.Compare(p1.PublishDate, p2.PublishDate));
+				list.Sort((p1, p2) => Comparer<DateTimeOffset>.Default.Compare(p1.PublishDate, p2.PublishDate));
 				foreach (ReaderItem current in list)
 				{
 					// Untagged items get the same "url[title" form, or the bare recommendation
 					// tag, so that SaveXmlToIsoStroage files them under the directory ChangePic
 					// reads back.
-					bool flag7 = current.Tags.Count == 0;
-					if (flag7)
+					if (current.Tags.Count == 0)
 					{
-						bool flag8 = !tag.ToString().Contains(AppResource.GoogleRecommendation);
-						if (flag8)
+						if (!tag.ToString().Contains(AppResource.GoogleRecommendation))
 						{
 							current.Tags.Add(url + "[" + tag);
 						}
@@ -451,15 +360,14 @@ namespace BestGoogleReader
 					}
 					FileHelper.SaveXmlToIsoStroage(current, App.OfflineMode);
 				}
-				Action ssUpdateItemsStatus = delegate
+				UIHelper.UIInvoke(delegate
 				{
 					for (int i = 0; i < this.imagelists.Count; i++)
 					{
 						// Matching is by Contains, so the first tile whose tag contains this title
 						// gets the refresh. A title that is a substring of another tile's tag can
 						// therefore hit the wrong tile.
-						bool flag9 = this.imagelists[i].Tag.ToString().Contains((string)tag);
-						if (flag9)
+						if (this.imagelists[i].Tag.ToString().Contains((string)tag))
 						{
 							this.ChangePic(this.imagelists[i]);
 							break;
@@ -468,16 +376,14 @@ namespace BestGoogleReader
 					// The stamp is written only after every item is saved. On a WebException no
 					// stamp is written, so the next run asks for the same window again.
 					this.UpdateItemsStatus((string)tag);
-				};
-				UIHelper.UIInvoke(ssUpdateItemsStatus);
+				});
 			}
 			catch (WebException)
 			{
-				Action ssCancelTry = delegate
+				UIHelper.UIInvoke(delegate
 				{
 					this.performanceProgressBar1.IsIndeterminate = false;
-				};
-				UIHelper.UIInvoke(ssCancelTry);
+				});
 			}
 		}
 		private void UpdateItemsStatus(string tag)
@@ -492,18 +398,16 @@ namespace BestGoogleReader
 			// The read is capped at 20. The bounds below also keep it to at most the last 20
 			// items.
 			this.readeritems = (List<ReaderItem>)FileHelper.ReadIsoStroage(directory, 20);
-			bool flag = this.readeritems != null && this.readeritems.Count > 0;
-			if (flag)
+			if (this.readeritems != null && this.readeritems.Count > 0)
 			{
-				int num = this.readeritems.Count;
-				int num2 = 0;
-				bool flag2 = num > 20;
-				if (flag2)
+				int end = this.readeritems.Count;
+				int start = 0;
+				if (end > 20)
 				{
-					num2 = this.readeritems.Count - 20;
-					num = 20;
+					start = this.readeritems.Count - 20;
+					end = 20;
 				}
-				for (int i = num2; i < num; i++)
+				for (int i = start; i < end; i++)
 				{
 					this.CreateWrapPanel(this.readeritems[i]);
 				}
@@ -511,15 +415,13 @@ namespace BestGoogleReader
 		}
 		private void CreateWrapPanel(ReaderItem ri)
 		{
-			Grid grid = null;
 			string[] picUrl = FileHelper.GetPicUrl(ri.Summary);
 			string picurl = null;
-			bool flag = picUrl != null && picUrl.Length > 0;
-			if (flag)
+			if (picUrl != null && picUrl.Length > 0)
 			{
 				picurl = picUrl[0];
 			}
-			grid = this.CreateItem(ri, picurl);
+			Grid grid = this.CreateItem(ri, picurl);
 			grid.DataContext = ri;
 		}
 		
@@ -537,43 +439,33 @@ namespace BestGoogleReader
 					IEnumerable<ReaderItem> enumerable = null;
 					// An incremental fetch with "ot" is made only when a stamp above 1 has been
 					// loaded. Otherwise everything is fetched.
-					bool flag = this.readeritems != null && this.unixstamp > 1L;
-					if (flag)
+					if (this.readeritems != null && this.unixstamp > 1L)
 					{
-						enumerable = service.GetAllTagItems(new GoogleParameter[]
-						{
-							new GoogleParameter("ot", this.unixstamp.ToString()),
-							new GoogleParameter("r", "o")
-						});
+						enumerable = service.GetAllTagItems(new GoogleParameter("ot", this.unixstamp.ToString()), new GoogleParameter("r", "o"));
 					}
 					else
 					{
-						enumerable = service.GetAllTagItems(new GoogleParameter[0]);
+						enumerable = service.GetAllTagItems();
 					}
 					this.readeritems = new List<ReaderItem>(enumerable);
-					this.readeritems.Sort((ReaderItem p1, ReaderItem p2) => Comparer<DateTimeOffset>.Default.Compare(p1.PublishDate, p2.PublishDate));
-					using (List<ReaderItem>.Enumerator enumerator = this.readeritems.GetEnumerator())
+					this.readeritems.Sort((p1, p2) => Comparer<DateTimeOffset>.Default.Compare(p1.PublishDate, p2.PublishDate));
+					foreach (ReaderItem ri in this.readeritems)
 					{
-						while (enumerator.MoveNext())
+						// The first tag is overwritten with "(All)", so every item is saved
+						// under the (All) directory that OldTile reads.
+						if (ri.Tags.Count > 0)
 						{
-							ReaderItem ri = enumerator.Current;
-							// The first tag is overwritten with "(All)", so every item is saved
-							// under the (All) directory that OldTile reads.
-							bool flag2 = ri.Tags.Count > 0;
-							if (flag2)
-							{
-								ri.Tags[0] = "(All)";
-							}
-							else
-							{
-								ri.Tags.Add("(All)");
-							}
-							FileHelper.SaveXmlToIsoStroage(ri, false);
-							UIHelper.UIInvoke(delegate
-							{
-								this.CreateWrapPanel(ri);
-							});
+							ri.Tags[0] = "(All)";
 						}
+						else
+						{
+							ri.Tags.Add("(All)");
+						}
+						FileHelper.SaveXmlToIsoStroage(ri, false);
+						UIHelper.UIInvoke(delegate
+						{
+							this.CreateWrapPanel(ri);
+						});
 					}
 				}
 				catch (WebException)
@@ -597,7 +489,7 @@ namespace BestGoogleReader
 		{
 			// The fly-in runs after load via the dispatcher, so the elements exist before it
 			// animates them.
-			base.Dispatcher.BeginInvoke(delegate
+			this.Dispatcher.BeginInvoke(delegate
 			{
 				this._flyOutAnimation.ItemFlyIn();
 			});
@@ -629,8 +521,7 @@ namespace BestGoogleReader
 			rectangle.RadiusY = 10.0;
 			Image image = new Image();
 			image.Width = grid.Width - 1.0;
-			bool flag = picurl != null;
-			if (flag)
+			if (picurl != null)
 			{
 				BitmapImage bitmapImage = new BitmapImage(new Uri(picurl, UriKind.RelativeOrAbsolute));
 				image.Source = bitmapImage;
@@ -662,20 +553,6 @@ namespace BestGoogleReader
 			grid.Children.Add(textBlock2);
 			MetroInMotion.SetTilt(grid, 4.0);
 			return grid;
-		}
-		[DebuggerNonUserCode]
-		public void InitializeComponent()
-		{
-			bool contentLoaded = this._contentLoaded;
-			if (!contentLoaded)
-			{
-				this._contentLoaded = true;
-				Application.LoadComponent(this, new Uri("/BestGoogleReader;component/WhatsNew.xaml", UriKind.Relative));
-				this.LayoutRoot = (Grid)base.FindName("LayoutRoot");
-				this.wrapgrid = (Canvas)base.FindName("wrapgrid");
-				this.txtPageIndex = (TextBlock)base.FindName("txtPageIndex");
-				this.performanceProgressBar1 = (PerformanceProgressBar)base.FindName("performanceProgressBar1");
-			}
 		}
 	}
 }
