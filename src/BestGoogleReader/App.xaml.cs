@@ -169,10 +169,10 @@ namespace BestGoogleReader
             PicUrl updatepicurl = picurl as PicUrl;
             try
             {
-                FileHelper.WritePicToIsoStroage(new GoogleSession(Auth).GetPicResponseStream(updatepicurl.picurl), updatepicurl.picLocalpath);
+                FileHelper.WritePicToIsoStorage(new GoogleSession(Auth).GetPicResponseStream(updatepicurl.picurl), updatepicurl.picLocalpath);
 
             }
-            catch (global::System.Exception ex)
+            catch (Exception)
             {
 
             }

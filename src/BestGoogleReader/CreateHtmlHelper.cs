@@ -59,8 +59,8 @@ namespace BestGoogleReader
             html.Append("<meta name=\"viewport\" content=\" initial-scale= 1.0, maximum-scale=1, user-scalable=no\"/>");
             if (Nightmode == true) html.Append("<style type=\"text/css\">\nbody {color:rgb(120, 120, 120)}\nimg {width:100% }\n\r\n            </style>\r\n            </head>");
             else html.Append("<style type=\"text/css\">\nbody {color:" + fontcolorset + "}\nimg {width:100% }\n\r\n            </style>\r\n            </head>");
-            System.Windows.Media.Color _BPcolor = (System.Windows.Media.Color)settings["Color"];
-            System.Windows.Media.Color color = System.Windows.Media.Color.FromArgb(255, _BPcolor.R, _BPcolor.G, _BPcolor.B);
+            System.Windows.Media.Color accentColor = (System.Windows.Media.Color)settings["Color"];
+            System.Windows.Media.Color color = System.Windows.Media.Color.FromArgb(255, accentColor.R, accentColor.G, accentColor.B);
             string colorstr = color.ToString().Substring(3);
             if(Nightmode==true)
             html.Append("<body  bgcolor=\"rgb(20, 20, 20)\"");

@@ -51,38 +51,38 @@ namespace BestGoogleReader
         {
             if (e.Direction.ToString() == "Horizontal" && web1 != null)
             {
-                ITransition transitionWeb = null;
-                ITransition transitionWeb1 = null;
+                ITransition transitionOut = null;
+                ITransition transitionIn = null;
 
                 if (e.HorizontalVelocity > 1000 && index > 0)
                 {
                     index--;
-                    transitionWeb = strRightFadeOut.GetTransition(web1);
-                    transitionWeb1 = strRightFadeIn.GetTransition(web1);
+                    transitionOut = strRightFadeOut.GetTransition(web1);
+                    transitionIn = strRightFadeIn.GetTransition(web1);
                 }
                 else if (e.HorizontalVelocity < -1000 && index < readerList.Count - 1)
                 {
                     index++;
-                    transitionWeb = strLeftFadeOut.GetTransition(web1);
-                    transitionWeb1 = strLeftFadeIn.GetTransition(web1);
+                    transitionOut = strLeftFadeOut.GetTransition(web1);
+                    transitionIn = strLeftFadeIn.GetTransition(web1);
                 }
 
                 ri = readerList[index];
 
-                if (transitionWeb1 != null && transitionWeb != null)
+                if (transitionIn != null && transitionOut != null)
                 {
-                    transitionWeb1.Completed += delegate
+                    transitionIn.Completed += delegate
                     {
-                        transitionWeb1.Stop();
+                        transitionIn.Stop();
                     };
 
-                    transitionWeb.Completed += delegate
+                    transitionOut.Completed += delegate
                     {
-                        transitionWeb.Stop();
-                        transitionWeb1.Begin();
+                        transitionOut.Stop();
+                        transitionIn.Begin();
                     };
 
-                    transitionWeb.Begin();
+                    transitionOut.Begin();
 
                     ShowHtml(ri);
                 }

@@ -103,9 +103,9 @@ namespace BestGoogleReader
         /// <summary>
         /// Saves the item under its first tag only, so Tags must not be empty. Items whose summary
         /// holds picture URLs, or whose pictures were saved locally (hasLocalPic), get ".jpg.xml",
-        /// which ReadIsoStroage uses when count is -1. Returns false on any write or serialize error.
+        /// which ReadIsoStorage uses when count is -1. Returns false on any write or serialize error.
         /// </summary>
-        public static bool WriteXmlToIsoStroage(ReaderItem readeritem, bool hasLocalPic = false)
+        public static bool WriteXmlToIsoStorage(ReaderItem readeritem, bool hasLocalPic = false)
         {
             XmlWriterSettings writerSettings = new XmlWriterSettings();
             writerSettings.Indent = true;
@@ -139,7 +139,7 @@ namespace BestGoogleReader
                             xs.Serialize(xw, readeritem);
                         }
                         // XmlSerializer escapes the text again, so the file holds it escaped
-                        // twice. ReadItemIsoStroage applies the restore step after deserializing.
+                        // twice. ReadItemIsoStorage applies the restore step after deserializing.
                         // This call puts the caller's object back.
                         readeritemClear(readeritem, true);
                         return true;
@@ -157,7 +157,7 @@ namespace BestGoogleReader
         /// support Length. When every read fills the buffer, 2500 bytes take three reads: 1024,
         /// 1024 and 452. Disposing the reader also closes responseStream.
         /// </summary>
-        public static bool WritePicToIsoStroage(Stream responseStream, string picLocalpath)
+        public static bool WritePicToIsoStorage(Stream responseStream, string picLocalpath)
         {
             using (IsolatedStorageFile isFile = IsolatedStorageFile.GetUserStoreForApplication())
             {
@@ -165,9 +165,9 @@ namespace BestGoogleReader
                 {
                     isFile.DeleteFile(picLocalpath);
                 }
-                using (IsolatedStorageFileStream isFiras = isFile.OpenFile(picLocalpath, FileMode.Create))
+                using (IsolatedStorageFileStream fileStream = isFile.OpenFile(picLocalpath, FileMode.Create))
                 {
-                    using (BinaryWriter bw = new BinaryWriter(isFiras))
+                    using (BinaryWriter bw = new BinaryWriter(fileStream))
                     {
                         long length = responseStream.Length;
                         byte[] buff = new byte[1024];
@@ -216,7 +216,7 @@ namespace BestGoogleReader
         /// Copies an image packaged with the app into the tag folder and re-encodes it as JPEG.
         /// Returns false on any error, including a resource that is not found.
         /// </summary>
-        public static bool WriteLocalPicToIsoStroage(string picUri, string tagname)
+        public static bool WriteLocalPicToIsoStorage(string picUri, string tagname)
         {
             IsolatedStorageFile isFile = IsolatedStorageFile.GetUserStoreForApplication();
             string filename = Path.Combine((string)settings["UserName"], tagname) + "\\" + picUri;
@@ -229,9 +229,8 @@ namespace BestGoogleReader
                 }
                 using (IsolatedStorageFileStream output = isFile.CreateFile(filename))
                 {
-                    System.Windows.Resources.StreamResourceInfo sri = null;
                     Uri uri = new Uri("/BestGoogleReader;component/" + picUri, UriKind.RelativeOrAbsolute);
-                    sri = System.Windows.Application.GetResourceStream(uri);
+                    System.Windows.Resources.StreamResourceInfo sri = System.Windows.Application.GetResourceStream(uri);
                     using (sri.Stream)
                     {
                         // Get the image
@@ -278,7 +277,7 @@ namespace BestGoogleReader
         /// Deletes everything in the application's store, for every user name, not only the current
         /// one.
         /// </summary>
-        public static void ClearIsoStroage()
+        public static void ClearIsoStorage()
         {
             using (IsolatedStorageFile isFile = IsolatedStorageFile.GetUserStoreForApplication())
             {
@@ -371,7 +370,7 @@ namespace BestGoogleReader
         /// <summary>
         /// Returns null on any failure, such as a missing file or bad XML.
         /// </summary>
-        public static ReaderItem ReadItemIsoStroage(string filename)
+        public static ReaderItem ReadItemIsoStorage(string filename)
         {
             using (IsolatedStorageFile isFile = IsolatedStorageFile.GetUserStoreForApplication())
             {
@@ -392,9 +391,8 @@ namespace BestGoogleReader
                         return readeritemClear(Item, true);
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string str = ex.Message;
                     return null;
                 }
             }
@@ -426,8 +424,6 @@ namespace BestGoogleReader
 
             using (IsolatedStorageFile isFile = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                AppDomainSetup au = new AppDomainSetup();
-
                 string str = isFile.GetType().GetField("m_FullPath", System.Reflection.BindingFlags.Instance |
                 System.Reflection.BindingFlags.NonPublic).GetValue(isFile).ToString();
             }
@@ -440,7 +436,7 @@ namespace BestGoogleReader
         /// <param name="directoryName"></param>
         /// <param name="count"></param>
         /// <returns></returns>
-        public static IEnumerable<ReaderItem> ReadIsoStroage(string directoryName, int count)
+        public static IEnumerable<ReaderItem> ReadIsoStorage(string directoryName, int count)
         {
             // directoryName is used as a prefix for both the search pattern and every file path,
             // so it must end with a backslash. If count is -1, the result holds at most one item:
@@ -469,7 +465,7 @@ namespace BestGoogleReader
                     ReaderItem Item;
                     foreach (string filename in filenames)
                     {
-                        Item = ReadItemIsoStroage(directoryName + filename);
+                        Item = ReadItemIsoStorage(directoryName + filename);
                         if (Item != null && filename.Contains(".jpg"))
                         {
                             listItem.Add(Item);
@@ -483,7 +479,7 @@ namespace BestGoogleReader
                     ReaderItem Item;
                     foreach (String filename in filenames)
                     {
-                        Item = ReadItemIsoStroage(directoryName + filename);
+                        Item = ReadItemIsoStorage(directoryName + filename);
                         if (Item != null)
                         {
                             listItem.Add(Item);
@@ -518,9 +514,8 @@ namespace BestGoogleReader
                     }
                     return directoryNames;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string str = ex.Message;
                     return null;
                 }
             }
@@ -564,7 +559,6 @@ namespace BestGoogleReader
         public static string ConvertParagraphFromHtml(string htmlContent)
         {
             Regex regImgTags = new Regex(@"<img\b[^<>]*?\bsrc[\s\t\r\n]*=[\s\t\r\n]*[""']?[\s\t\r\n]*(?<imgUrl>[^\s\t\r\n""'<>]*)[^<>]*?/?[\s\t\r\n]*>");
-            MatchCollection matchesImgs = regImgTags.Matches(htmlContent);
             htmlContent = regImgTags.Replace(htmlContent, new MatchEvaluator(CapImgText));
 
             Regex regex = new Regex(@"http://[^\s<>]*\.(jpg|png|bmp|gif)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
@@ -617,7 +611,7 @@ namespace BestGoogleReader
             return sb;
         }
 
-        public static List<PicUrl> SaveXmlToIsoStroage(ReaderItem readerItem, bool OfflineMode)
+        public static List<PicUrl> SaveXmlToIsoStorage(ReaderItem readerItem, bool OfflineMode)
         {
             // Entities are restored before filenameClear runs. In the other order, "&lt;" would
             // turn into "<" after cleanup and end up in the folder name.
@@ -631,11 +625,11 @@ namespace BestGoogleReader
                 // The URLs must be collected before the summary is rewritten, because the rewrite
                 // removes them from the img tags.
                 string[] URLArr = GetPicUrl(readerItem.Summary);
-                // Tags[0] is escaped as WriteXmlToIsoStroage escapes it, so the pictures' folder
+                // Tags[0] is escaped as WriteXmlToIsoStorage escapes it, so the pictures' folder
                 // sits beside the article's XML.
                 WriteDirectory(HttpFilenameReplace(readerItem.Tags[0], false), readerItem.Title);
                 readerItem.Summary = GetHtmlSummaryWithLocalPic(readerItem.Summary, readerItem.Title);
-                if (WriteXmlToIsoStroage(readerItem, URLArr.Length > 0))
+                if (WriteXmlToIsoStorage(readerItem, URLArr.Length > 0))
                 {
                     if (URLArr.Length > 0)
                     {
@@ -662,7 +656,7 @@ namespace BestGoogleReader
             else
             {
                 // The write result is ignored, and this branch always returns null.
-                WriteXmlToIsoStroage(readerItem);
+                WriteXmlToIsoStorage(readerItem);
             }
             return null;
         }

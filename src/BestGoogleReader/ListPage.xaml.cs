@@ -25,7 +25,7 @@ namespace BestGoogleReader
         /// At most this many picture downloads run at once; DownloadPic waits while m_queue holds
         /// this many entries.
         /// </summary>
-        private const int TheadHold = 10;
+        private const int ThreadThreshold = 10;
         private ItemFlyInAndOutAnimations _flyOutAnimation = new ItemFlyInAndOutAnimations();
         private IsolatedStorageSettings settings = System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings;
         private List<PicUrl> listpicurl = new List<PicUrl>();
@@ -107,7 +107,7 @@ namespace BestGoogleReader
 
             // Reads up to 20 cached items for this list before any network call, so something
             // shows offline.
-            ReadIsoStroageHelper(out readeritems, 20);
+            ReadIsoStorageHelper(out readeritems, 20);
             List<ReaderItem> ris = null;
             UIHelper.UIInvoke(new Action(
                 () =>
@@ -116,7 +116,7 @@ namespace BestGoogleReader
                     {
                         ris = new List<ReaderItem>(readeritems);
                         //把之前缓存的读过的文件去掉，不在UI面板上显示
-                        ReadIsoStroageHelper(out readeritems, -1);
+                        ReadIsoStorageHelper(out readeritems, -1);
                         var aftercache = new List<ReaderItem>(readeritems);
                         if (aftercache.Count == 0)
                         {
@@ -200,13 +200,13 @@ namespace BestGoogleReader
                     }
                     else if (suburl != null)
                     {
-                        // "suburl[title" matches the folder name ReadIsoStroageHelper reads for a
+                        // "suburl[title" matches the folder name ReadIsoStorageHelper reads for a
                         // feed.
                         ri.Tags.Add(suburl + "[" + title);
                     }
                 }
                 //保存到隔离存储; 离线模式下返回的图片由 DownloadPic 下载
-                List<PicUrl> pics = FileHelper.SaveXmlToIsoStroage(ri, App.OfflineMode);
+                List<PicUrl> pics = FileHelper.SaveXmlToIsoStorage(ri, App.OfflineMode);
                 if (pics != null)
                     listpicurl.AddRange(pics);
                 UIHelper.UIInvoke(new Action(
@@ -270,21 +270,21 @@ namespace BestGoogleReader
                 lb.Items.Insert(0, ri_first);
             }
         }
-        private void ReadIsoStroageHelper(out IEnumerable<ReaderItem> readeritems, int count)
+        private void ReadIsoStorageHelper(out IEnumerable<ReaderItem> readeritems, int count)
         {
             if (title == null || title.Contains(AppResource.GoogleRecommendation))
             {
-                readeritems = FileHelper.ReadIsoStroage("\\" + (string)settings["UserName"]
+                readeritems = FileHelper.ReadIsoStorage("\\" + (string)settings["UserName"]
                 + "\\" + AppResource.GoogleRecommendation + "\\", count);
             }
             else if (suburl != null)
             {
-                readeritems = FileHelper.ReadIsoStroage("\\" + (string)settings["UserName"]
+                readeritems = FileHelper.ReadIsoStorage("\\" + (string)settings["UserName"]
                 + "\\" + suburl + "[" + title + "\\", count);
             }
             else
             {
-                readeritems = FileHelper.ReadIsoStroage("\\" + (string)settings["UserName"]
+                readeritems = FileHelper.ReadIsoStorage("\\" + (string)settings["UserName"]
                 + "\\" + title + "\\", count);
             }
         }
@@ -295,7 +295,7 @@ namespace BestGoogleReader
 
             ThreadPool.QueueUserWorkItem((t) =>
             {
-                // Walks from the end; each picture gets its own thread once fewer than TheadHold
+                // Walks from the end; each picture gets its own thread once fewer than ThreadThreshold
                 // are in flight, polling every millisecond until a slot frees.
                 for (int i = listpicurl.Count - 1; i >= 0; i--)
                 {
@@ -309,7 +309,7 @@ namespace BestGoogleReader
                     {
                         lock (m_queue)
                         {
-                            if (m_queue.Count < TheadHold)
+                            if (m_queue.Count < ThreadThreshold)
                             {
                                 m_queue.Enqueue(listpicurl[i]);
                                 Thread t1 = new Thread(new ParameterizedThreadStart(DownloadPicDoWork));
@@ -353,7 +353,7 @@ namespace BestGoogleReader
                 }));
                 var google = new Bridezo.Google.GoogleSession(App.Auth);
                 System.IO.Stream picstream = google.GetPicResponseStream(url.picurl);
-                FileHelper.WritePicToIsoStroage(picstream, url.picLocalpath);
+                FileHelper.WritePicToIsoStorage(picstream, url.picLocalpath);
             }
             catch (Exception ex)
             {
@@ -404,13 +404,13 @@ namespace BestGoogleReader
                     if (ri.Id == "IsFirstOne")
                     {
                         ri.Id = "0";
-                        FileHelper.SaveXmlToIsoStroage(ri, App.OfflineMode);
+                        FileHelper.SaveXmlToIsoStorage(ri, App.OfflineMode);
                         ri.Id = "IsFirstOne";
 
                     }
                     else
                     {
-                        FileHelper.SaveXmlToIsoStroage(ri, App.OfflineMode);
+                        FileHelper.SaveXmlToIsoStorage(ri, App.OfflineMode);
                     }
                     FrameworkElement container = lb.ItemContainerGenerator.ContainerFromItem(lb.SelectedItem) as FrameworkElement;
                     TextBlock txtItemTitle = VTHelper.GetChildObject<TextBlock>(container, "txtItemTitle");
@@ -456,7 +456,7 @@ namespace BestGoogleReader
 
         }
 
-        private IEnumerable<ReaderItem> SyncHelpler(string tagOrFeedName)
+        private IEnumerable<ReaderItem> SyncHelper(string tagOrFeedName)
         {
             return null;
         }

@@ -80,7 +80,7 @@ namespace BestGoogleReader
                 app.SID = SID;
 
                 performanceProgressBar1.IsIndeterminate = false;
-                LoadUserControl loadControl = VTHelper.GetParentObject<LoadUserControl>(this, "") as LoadUserControl;
+                LoadUserControl loadControl = VTHelper.GetParentObject<LoadUserControl>(this, "");
                 if (loadControl != null)
                 {
                     PhoneApplicationFrame frame = Application.Current.RootVisual as PhoneApplicationFrame;

@@ -34,7 +34,7 @@ namespace BestGoogleReader
 
         private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e) //页面初始化
         {
-            CreateHtmlApplicationBar();
+            CreateSettingApplicationBar();
 
             // Keys are absent until first saved; the switch then keeps its XAML default.
             if (settings.Contains("OfflineMode"))
@@ -62,7 +62,7 @@ namespace BestGoogleReader
 
         private void btnClearLocalStorage_Click(object sender, RoutedEventArgs e) //清理缓存
         {
-            FileHelper.ClearIsoStroage();
+            FileHelper.ClearIsoStorage();
         }
 
         private void tsSystemColor_Checked(object sender, RoutedEventArgs e) //系统色或自定义色改变
@@ -129,7 +129,7 @@ namespace BestGoogleReader
         }
 
 
-        public void CreateHtmlApplicationBar() //创建菜单项
+        public void CreateSettingApplicationBar() //创建菜单项
         { 
             // A fresh bar on each load replaces the old one instead of adding a second Save
             // button.

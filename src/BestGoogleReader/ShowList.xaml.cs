@@ -29,7 +29,7 @@ namespace BestGoogleReader
         /// Upper bound on picture downloads in flight at once; DownloadPic waits while the queue
         /// holds this many entries.
         /// </summary>
-        const int TheadHold = 10;//线程数量阀值
+        const int ThreadThreshold = 10;//线程数量阀值
         private static bool OfflineMode = false;//离线模式
         private static bool AutoUpdate = false;
         private string tag;
@@ -93,8 +93,8 @@ namespace BestGoogleReader
         #region 下载图片
         /// <summary>
         /// Starts a thread per picture in listpicurl, newest index first, never letting more than
-        /// TheadHold run together, then removes the started entries and refreshes the status on the
-        /// UI thread.
+        /// ThreadThreshold run together, then removes the started entries and refreshes the status on
+        /// the UI thread.
         /// </summary>
         private void DownloadPic()
         {
@@ -117,14 +117,14 @@ namespace BestGoogleReader
                             try
                             {
                                 Monitor.Enter(m_queue, ref lockTaken);
-                                if (m_queue.Count < TheadHold)
+                                if (m_queue.Count < ThreadThreshold)
                                 {
                                     m_queue.Enqueue(listpicurl[i]);
-                                    Thread Thread = new Thread(DownloadPicDoWork);
+                                    Thread thread = new Thread(DownloadPicDoWork);
                                     // Records the picture's index in listpicurl before the thread
                                     // sees the object.
                                     listpicurl[i].count = i;
-                                    Thread.Start(listpicurl[i]);
+                                    thread.Start(listpicurl[i]);
                                     break;
                                 }
                             }
@@ -166,7 +166,7 @@ namespace BestGoogleReader
                 {
                 });
                 Stream s = new GoogleSession(Auth).GetPicResponseStream(pic.picurl);
-                FileHelper.WritePicToIsoStroage(s, pic.picLocalpath);
+                FileHelper.WritePicToIsoStorage(s, pic.picLocalpath);
             }
             catch (Exception)
             {
@@ -177,7 +177,7 @@ namespace BestGoogleReader
             finally
             {
                 // Dequeue in finally frees a slot whether the download worked or threw; otherwise
-                // DownloadPic would wait forever once TheadHold failures had built up.
+                // DownloadPic would wait forever once ThreadThreshold failures had built up.
                 bool lockTaken = false;
                 try
                 {
@@ -221,10 +221,10 @@ namespace BestGoogleReader
             ApplicationBar.MenuItems.Add(menuItem2);
 
             // About Button
-            ApplicationBarMenuItem menuItem7 = new ApplicationBarMenuItem();
-            menuItem7.Text = AppResource.About;
-            menuItem7.Click += new EventHandler(btnAbout_Click);
-            ApplicationBar.MenuItems.Add(menuItem7);
+            ApplicationBarMenuItem menuItem3 = new ApplicationBarMenuItem();
+            menuItem3.Text = AppResource.About;
+            menuItem3.Click += new EventHandler(btnAbout_Click);
+            ApplicationBar.MenuItems.Add(menuItem3);
 
         }
         /// <summary>
@@ -267,12 +267,12 @@ namespace BestGoogleReader
                     // the sync key in that case.
                     if (piname != "")
                     {
-                        IEnumerable<ReaderItem> ris = SyncHelpler(piname);
+                        IEnumerable<ReaderItem> ris = SyncHelper(piname);
                         UIAccessForSync(piname, ris);
                     }
                     else
                     {
-                        IEnumerable<ReaderItem> ris = SyncHelpler(piheader);
+                        IEnumerable<ReaderItem> ris = SyncHelper(piheader);
                         UIAccessForSync(piheader, ris);
                     }
                 }
@@ -313,12 +313,12 @@ namespace BestGoogleReader
                     {
                         if (piname[i] != "")
                         {
-                            IEnumerable<ReaderItem> ris = SyncHelpler(piname[i]);
+                            IEnumerable<ReaderItem> ris = SyncHelper(piname[i]);
                             UIAccessForSync(piname[i], ris);
                         }
                         else
                         {
-                            IEnumerable<ReaderItem> ris = SyncHelpler(piheader[i]);
+                            IEnumerable<ReaderItem> ris = SyncHelper(piheader[i]);
                             UIAccessForSync(piheader[i], ris);
                         }
                     }
@@ -331,7 +331,7 @@ namespace BestGoogleReader
             });
         }
 
-        private IEnumerable<ReaderItem> SyncHelpler(string tagOrFeedName)
+        private IEnumerable<ReaderItem> SyncHelper(string tagOrFeedName)
         {
             return null;//自动更新已被弃用
         }

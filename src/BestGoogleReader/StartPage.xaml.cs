@@ -186,10 +186,10 @@ namespace BestGoogleReader
             foreach (PivotItem pi in pivot.Items)
             {
                 // An item's Name is its sync key; an item with no Name falls back to its header.
-                if ((pi as PivotItem).Name == null)
+                if (pi.Name == null)
                     piname.Add("");
                 else
-                    piname.Add((pi as PivotItem).Name);
+                    piname.Add(pi.Name);
                 piheader.Add(pi.Header as string);
             }
 
@@ -203,12 +203,12 @@ namespace BestGoogleReader
                     {
                         if (piname[i] != "")
                         {
-                            IEnumerable<Bridezo.Google.Reader.ReaderItem> ris = SyncHelpler(piname[i]);
+                            IEnumerable<Bridezo.Google.Reader.ReaderItem> ris = SyncHelper(piname[i]);
                             UIAccessForSync(piname[i], ris);
                         }
                         else
                         {
-                            IEnumerable<Bridezo.Google.Reader.ReaderItem> ris = SyncHelpler(piheader[i]);
+                            IEnumerable<Bridezo.Google.Reader.ReaderItem> ris = SyncHelper(piheader[i]);
                             UIAccessForSync(piheader[i], ris);
                         }
 
@@ -230,7 +230,7 @@ namespace BestGoogleReader
 
         }
 
-        private IEnumerable<Bridezo.Google.Reader.ReaderItem> SyncHelpler(string tagOrFeedName)
+        private IEnumerable<Bridezo.Google.Reader.ReaderItem> SyncHelper(string tagOrFeedName)
         {
             return null;
 

@@ -43,16 +43,16 @@ namespace BestGoogleReader
         /// <summary>
         /// One generator for every call, so colors asked for in quick succession still differ.
         /// </summary>
-        private static Random ran = new Random();
+        private static Random random = new Random();
 
         public static Color GetRandomColor()
         {
             // Each channel, alpha included, lies in 40 to 219.
-            int ar = ran.Next(40, 220);
-            int rd = ran.Next(40, 220);
-            int cg = ran.Next(40, 220);
-            int bl = ran.Next(40, 220);
-            return Color.FromArgb((byte)ar, (byte)rd, (byte)cg, (byte)bl);
+            int alpha = random.Next(40, 220);
+            int red = random.Next(40, 220);
+            int green = random.Next(40, 220);
+            int blue = random.Next(40, 220);
+            return Color.FromArgb((byte)alpha, (byte)red, (byte)green, (byte)blue);
         }
         public static long unix_timestamp(System.DateTime time)
         {

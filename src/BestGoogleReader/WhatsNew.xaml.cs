@@ -167,7 +167,7 @@ namespace BestGoogleReader
 			string directory = "\\" + (string)this.settings["UserName"] + "\\" + image.Tag.ToString() + "\\";
 			// Passing -1 reads every stored item. Only the first one is used, and it supplies the
 			// tile picture.
-			this.readeritems = (List<ReaderItem>)FileHelper.ReadIsoStroage(directory, -1);
+			this.readeritems = (List<ReaderItem>)FileHelper.ReadIsoStorage(directory, -1);
 			if (this.readeritems != null && this.readeritems.Count > 0)
 			{
 				// The picture is the first image URL found in that item's summary. If the summary
@@ -345,7 +345,7 @@ namespace BestGoogleReader
 				foreach (ReaderItem current in list)
 				{
 					// Untagged items get the same "url[title" form, or the bare recommendation
-					// tag, so that SaveXmlToIsoStroage files them under the directory ChangePic
+					// tag, so that SaveXmlToIsoStorage files them under the directory ChangePic
 					// reads back.
 					if (current.Tags.Count == 0)
 					{
@@ -358,7 +358,7 @@ namespace BestGoogleReader
 							current.Tags.Add(tag.ToString());
 						}
 					}
-					FileHelper.SaveXmlToIsoStroage(current, App.OfflineMode);
+					FileHelper.SaveXmlToIsoStorage(current, App.OfflineMode);
 				}
 				UIHelper.UIInvoke(delegate
 				{
@@ -397,7 +397,7 @@ namespace BestGoogleReader
 			string directory = "\\" + (string)this.settings["UserName"] + "\\(All)\\";
 			// The read is capped at 20. The bounds below also keep it to at most the last 20
 			// items.
-			this.readeritems = (List<ReaderItem>)FileHelper.ReadIsoStroage(directory, 20);
+			this.readeritems = (List<ReaderItem>)FileHelper.ReadIsoStorage(directory, 20);
 			if (this.readeritems != null && this.readeritems.Count > 0)
 			{
 				int end = this.readeritems.Count;
@@ -461,7 +461,7 @@ namespace BestGoogleReader
 						{
 							ri.Tags.Add("(All)");
 						}
-						FileHelper.SaveXmlToIsoStroage(ri, false);
+						FileHelper.SaveXmlToIsoStorage(ri, false);
 						UIHelper.UIInvoke(delegate
 						{
 							this.CreateWrapPanel(ri);
